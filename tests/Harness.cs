@@ -93,7 +93,7 @@ public class Harness : IDisposable
 	}
 
 	public bool Shows(string text) { return Host.Screen.Any(i => (i.text ?? string.Empty).Contains(text)); }
-	public void Click(string control) { Host.Click(control); Frame(); }
+	public void Click(string control) { Host.Click(control); Frame(2); }
 	public void Type(string field, string text) { Click(field); Host.Type(text); Frame(); }
 
 	public void Login(string name = "Laura", string clave = "luna")
@@ -118,6 +118,26 @@ public class Harness : IDisposable
 		Type("inputClave", room);
 		Click("Entrar");
 		Until(() => Con.isInRoom() || Con.AuthMessage.Contains("Sala"), "user joined");
+	}
+
+	// A user's scene in Laura's room, with a bare client as the facilitator.
+	public static Harness User(out Bare facilitator, string name = "Ana")
+	{
+		var h = new Harness(false);
+		facilitator = new Bare(h, "Laura");
+		h.UserLogin(name);
+		return h;
+	}
+
+	// The facilitator's scene in a session of one bonus, with a bare client for each user.
+	public static Harness Session(params string[] users)
+	{
+		var h = new Harness();
+		h.Server.Give("Laura", 1, 0, false);
+		h.StartSession("Usar 1 bonos");
+		foreach (string u in users) new Bare(h, u);
+		h.Until(() => users.All(u => h.Shows(u + ":")), "users listed");
+		return h;
 	}
 
 	public void Dispose()
