@@ -35,6 +35,16 @@ public class Bare
 
 	public ISFSObject Rpc(string rpc) { return Got.Select(g => g.msg).LastOrDefault(m => m.ContainsKey("RPC") && m.GetUtfString("RPC") == rpc); }
 
+	public void SendPosition(string toy, float x, float z, string parent = "_ActiveToys")
+	{
+		var o = new SFSObject();
+		o.PutUtfString("position", "1");
+		o.PutUtfString("name", toy);
+		foreach (var (k, v) in new[] { ("x", x), ("y", 0f), ("z", z), ("rot-x", 0f), ("rot-y", 0f), ("rot-z", 0f) }) o.PutFloat(k, v);
+		o.PutUtfString("parent", parent);
+		Sfs.Send(new ObjectMessageRequest(o));
+	}
+
 	public void Send(string rpc, params object[] args)
 	{
 		var o = new SFSObject();
@@ -133,8 +143,8 @@ public class Harness : IDisposable
 	public static Harness Session(params string[] users)
 	{
 		var h = new Harness();
-		h.Server.Give("Laura", 1, 0, false);
-		h.StartSession("Usar 1 bonos");
+		h.Server.Give("Laura", 2, 0, false);
+		h.StartSession(users.Length > 1 ? "Usar 2 bonos" : "Usar 1 bonos");
 		foreach (string u in users) new Bare(h, u);
 		h.Until(() => users.All(u => h.Shows(u + ":")), "users listed");
 		return h;
