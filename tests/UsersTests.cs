@@ -94,7 +94,7 @@ public class UsersTests
 		Assert.Equal("El tiempo de uso de la sala ha terminado", h.Message);
 		Assert.Equal(0, h.GM.UsersOnline());
 		Assert.True(h.Con.ClosedRoom);
-		Assert.True(h.Server.Records.Any(r => r.cmd == "close"));
+		Assert.Contains(h.Server.Records, r => r.cmd == "close");
 
 		using var u = Harness.User(out Bare laura);
 		laura.Send("RoomClose", "");
