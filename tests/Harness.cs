@@ -154,5 +154,6 @@ public class Harness : IDisposable
 	{
 		foreach (Bare b in Bares) b.Sfs.Disconnect();
 		Server.Stop();
+		Directory.Delete(Data, true);
 	}
 }

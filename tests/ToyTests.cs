@@ -103,7 +103,8 @@ public class ToyTests
 		Assert.InRange(facing.x * to.z - facing.z * to.x, -0.01f, 0.01f);
 		Host.ClickObject("lego1");
 		h.Until(() => laura.Rpc("ResetToysLine") != null, "reset sent");
-		Assert.All(h.Toy("lego1").GetComponent<LinePointer>().GetDest() ? new[] { Vector3.one } : Scene.LineEnds(h.Toy("lego1")), p => Assert.Equal(Vector3.zero, p));
+		Assert.False(h.Toy("lego1").GetComponent<LinePointer>().GetDest());
+		Assert.All(Scene.LineEnds(h.Toy("lego1")), p => Assert.Equal(Vector3.zero, p));
 	}
 
 	[Fact]

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum EventType { MouseDown, KeyDown, Repaint, Layout }
+	public enum EventType { KeyDown, Repaint }
 
 	public class Event
 	{
@@ -25,7 +25,7 @@ namespace UnityEngine
 	{
 		public string name = string.Empty;
 		public int fontSize;
-		public bool wordWrap, richText = true;
+		public bool wordWrap;
 		public GUIStyleState normal = new GUIStyleState();
 
 		public GUIStyle() { }
@@ -63,7 +63,7 @@ namespace UnityEngine
 		public static Matrix4x4 matrix;
 		internal static string nextName = string.Empty, focused = string.Empty;
 
-		internal static string Control(string kind, string text, string value, GUIStyle style = null)
+		internal static string Control(string kind, string text, string value)
 		{
 			string controlName = nextName;
 			nextName = string.Empty;
