@@ -35,7 +35,7 @@ public class ConnectionGUI : MonoBehaviour
 
 	public string getClave() { return clave; }
 	public string getRoom() { return Facilitator ? Terapeuta : room; }
-	public bool isInRoom() { return inRoom; }
+	public bool isInRoom() { return inRoom && isConnected(); }
 	public bool isConnected() { return smartFox != null && smartFox.IsConnected; }
 	public bool isToySynchNeeded() { return synchToys; }
 	public void resetSynchToys() { synchToys = false; }
@@ -159,7 +159,7 @@ public class ConnectionGUI : MonoBehaviour
 		if (Facilitator && AuthPassed && GUI.Button(new Rect(2, 180, 120, 30), I18n.i18n.tr("Opciones")))
 			showOptions = !showOptions;
 
-		if (inRoom)
+		if (isInRoom())
 			RoomBar();
 		else if (Facilitator && AuthPassed)
 			BonusWindow();
