@@ -174,7 +174,7 @@ public class ConnectionGUI : MonoBehaviour
 		GUI.SetNextControlName("inputName");
 		string name = GUI.TextField(new Rect(452, 240, 240, 27), Facilitator ? Terapeuta : myName);
 		GUI.Label(new Rect(332, 280, 110, 27), Facilitator ? I18n.i18n.tr("Clave") : I18n.i18n.tr("Sala"));
-		GUI.SetNextControlName("inputClave");
+		GUI.SetNextControlName(Facilitator ? "inputClave" : "inputSala");
 		if (Facilitator)
 		{
 			Terapeuta = name;

@@ -125,7 +125,7 @@ public class Harness : IDisposable
 	public void UserLogin(string name = "Ana", string room = "Laura")
 	{
 		Type("inputName", name);
-		Type("inputClave", room);
+		Type("inputSala", room);
 		Click("Entrar");
 		Until(() => Con.isInRoom() || Con.AuthMessage.Contains("Sala"), "user joined");
 	}
