@@ -50,7 +50,7 @@ public static class Program
 			}
 			Host.Frame((float)(now - last));
 			last = now;
-			Thread.Sleep(15);
+			Thread.Sleep(Application.targetFrameRate > 0 ? 1000 / Application.targetFrameRate : 15);
 		}
 	}
 }

@@ -99,12 +99,13 @@ public class Scene
 		return line.drawn;
 	}
 
-	// The frame's GUI, then each toy in the scene with its position, label and line ends.
+	// The frame's GUI, the FPS text and the stars, then each toy in the scene with its position, label and line ends.
 	public string Print()
 	{
 		var sb = new StringBuilder();
 		foreach (Host.GuiItem item in Host.Screen)
 			sb.AppendLine("[" + item.kind + (item.name != string.Empty ? " " + item.name : string.Empty) + "] " + item.text + (item.value != null ? " = " + item.value : string.Empty));
+		sb.AppendLine("FPS " + fps.GetComponent<Text>().text + ", " + stars.GetComponent<CreateStarBackground>().stars.drawn.Length + " stars drawn");
 		foreach (Transform toy in activeToys.transform)
 		{
 			var label = toy.GetComponent<ToyName>();
