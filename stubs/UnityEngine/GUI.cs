@@ -91,14 +91,18 @@ namespace UnityEngine
 
 		public static string TextField(Rect position, string text, GUIStyle style = null)
 		{
-			string controlName = Control("TextField", string.Empty, text);
-			if (controlName != string.Empty && Clicked(controlName, "\0", null)) focused = controlName;
+			string controlName = nextName;
+			if (controlName != string.Empty && Host.click == controlName)
+			{
+				focused = controlName;
+				Host.click = null;
+			}
 			if (controlName != string.Empty && focused == controlName && Host.typed != null)
 			{
 				text += Host.typed;
 				Host.typed = null;
-				Host.shown[Host.shown.Count - 1].value = text;
 			}
+			Control("TextField", string.Empty, text);
 			return text;
 		}
 
