@@ -79,7 +79,8 @@ public class FacilitatorToolsTests
 		h.Click("Ver Zonas");
 		h.Click("Cuadrantes");
 		h.Click("Tres Franjas");
-		Host.Type(" y hoy");
+		Assert.Contains(Host.Screen, s => s.value == "Ayer");
+		Host.Type("Ayer y hoy");
 		h.Click("Activar");
 		h.Frame();
 		Assert.True(h.Shows("Ayer y hoy") && h.Shows("Futuro"));

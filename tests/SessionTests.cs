@@ -81,6 +81,8 @@ public class SessionTests
 		h.UserLogin("Ana", "Nadie");
 		h.Until(() => h.Shows("Sala no encontrada"), "join error");
 		Assert.True(h.Shows("Entrada de Usuario"));
+		h.UserLogin("Ana", "Laura");
+		Assert.True(h.Con.isInRoom());
 	}
 
 	[Fact]

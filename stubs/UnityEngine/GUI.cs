@@ -99,7 +99,7 @@ namespace UnityEngine
 			}
 			if (controlName != string.Empty && focused == controlName && Host.typed != null)
 			{
-				text += Host.typed;
+				text = Host.typed;
 				Host.typed = null;
 			}
 			Control("TextField", string.Empty, text);
