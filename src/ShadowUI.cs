@@ -114,7 +114,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 				// Guest toys are scattered at random integer positions in x -3..2, y -1..9 and z
 				// -5..4, because Random.Range with ints excludes the upper bound.
 				toy.transform.position = new Vector3( Random.Range(-3,3), Random.Range(-1, 10), Random.Range(-5,5));
-				toy.transform.rotation = new Quaternion(Random.Range(11,11), Random.Range(-180,180), Random.Range(11,11), 0);   
+				toy.transform.rotation = Quaternion.Euler(Random.Range(11,11), Random.Range(-180,180), Random.Range(11,11));   
 			}
         }
 	}
@@ -126,7 +126,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 	public void ResetPositions()
 	{	
 		Toys.transform.position  = new Vector3(Toys.transform.position.x, 20f, Toys.transform.position.z);
-		Toys.transform.rotation  = new Quaternion(0, 0, 0, 0);
+		Toys.transform.rotation  = Quaternion.identity;
 		
 		// whatever was in the ActiveToys queue, put it back where it came from
 		List<Transform> aList = new List<Transform>();
@@ -793,7 +793,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 		// an empty label.
 		try
 		{
-			labelString = line.Substring(0, line.IndexOf("#"));
+			labelString = System.Uri.UnescapeDataString(line.Substring(0, line.IndexOf("#")));
 			line = line.Substring(line.IndexOf("#")+1);
 		}
 		catch (System.Exception)
@@ -813,9 +813,9 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 				posX = aToy.pos.x;
 				posY = aToy.pos.y;
 				posZ = aToy.pos.z;
-				rotX = aToy.rot.x;
-				rotY = aToy.rot.y;
-				rotZ = aToy.rot.z;
+				rotX = aToy.rot.eulerAngles.x;
+				rotY = aToy.rot.eulerAngles.y;
+				rotZ = aToy.rot.eulerAngles.z;
 			}
 		}
 
@@ -936,7 +936,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 				+ toyWithParent + "#"
 				+ toyName + "#"
 				+ sDest + "#"
-				+ labelString + "#"
+				+ System.Uri.EscapeDataString(labelString) + "#"
 				+ toyIdleState + "#";
 			// Every entry ends with "#|". ImportString depends on this terminator to find the end
 			// of each entry.
