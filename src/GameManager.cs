@@ -600,7 +600,7 @@ public class GameManager : MonoBehaviour {
 								Debug.Log("AssignToy: Liberando al muñeco " + sToy);
 								Toys.transform.position = new Vector3(Toys.transform.position.x, 5, Toys.transform.position.z);
 								gtoy.transform.parent = activeToys.transform;
-								gtoy.transform.position = new Vector3(UnityEngine.Random.Range(-1, 1), 3, UnityEngine.Random.Range(-1, 1));
+								gtoy.transform.position = new Vector3(UnityEngine.Random.Range(-1f, 1f), 3, UnityEngine.Random.Range(-1f, 1f));
 								gtoy.GetComponent<ToyControl>().SetUnfreeze();
 								Toys.transform.position = new Vector3(Toys.transform.position.x, 25, Toys.transform.position.z);
 							}
@@ -1090,17 +1090,19 @@ public class GameManager : MonoBehaviour {
 	IEnumerator captureScreenshot(string path)
 	{
 		yield return new WaitForEndOfFrame();
+		string sMessage = I18n.i18n.tr("Captura número {0} guardada en: {1}", screenshotCount, path);
 		try
 		{
 			Texture2D t = new Texture2D(Screen.width, Screen.height);
 			t.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 			t.Apply();
 			byte[] b = t.EncodeToPNG();
+			Destroy(t);
 			File.WriteAllBytes(path, b);
 		}
-		catch{ }
+		catch{ sMessage = I18n.i18n.tr("No se pudo guardar la captura número {0} en: {1}", screenshotCount, path); }
 		PhotoButton.SetActive(true);
-		Message(I18n.i18n.tr("Captura número {0} guardada en: {1}", screenshotCount, path));
+		Message(sMessage);
 	}
 
 	public void GameOver() 

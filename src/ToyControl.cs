@@ -115,7 +115,7 @@ public class ToyControl : MonoBehaviour
 		{
 			Debug.Log("ToyControl: " + name + " comes into the scene");
 			transform.parent = gameManager.activeToys.transform;
-			transform.position = new Vector3(Random.Range(-1, 1), 3, Random.Range(-1, 1));
+			transform.position = new Vector3(Random.Range(-1f, 1f), 3, Random.Range(-1f, 1f));
 			SetUnfreeze();
 			selection.Current = gameObject;
 			SendPosition();
