@@ -50,7 +50,8 @@ public class CreateStarBackground : MonoBehaviour {
 		}
 		if (Screen.height != h) {
 			// Start is rerun to rebuild the stars for the new screen height, which also picks new
-			// random positions.
+			// random positions. The old line is destroyed first.
+			Vector.DestroyLine (ref stars);
 			Start ();
 			Vector.DrawPoints (stars);
 		}

@@ -19,8 +19,8 @@ public class PlayerController : MonoBehaviour
 				if(vAxis != 0 )
 				{
 					// Movement is frame-rate independent: an axis of 1 moves 10 units per second
-					// forward.
-					this.transform.Translate(0, 0, vAxis * Time.deltaTime * forwardSpeed);
+					// forward, and an axis of -1 moves 8 units per second back.
+					this.transform.Translate(0, 0, vAxis * Time.deltaTime * (vAxis > 0 ? forwardSpeed : backwardSpeed));
 					// This class never clears the flag; whatever reads it has to reset it.
 					this.MovementDirty = true;
 				}

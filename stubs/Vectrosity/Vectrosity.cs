@@ -38,5 +38,6 @@ public static class Vector
 	public static void SetWidths(VectorLine line, float[] widths) { line.widths = widths; }
 	public static void DrawPoints(VectorPoints points) { points.drawn = (Vector3[])points.points.Clone(); }
 	public static void DrawLine3D(VectorLine line) { line.drawn = (Vector3[])line.points.Clone(); }
+	public static void DestroyLine(ref VectorPoints points) { points = null; }
 	public static void ZeroPointsInLine(VectorLine line) { System.Array.Clear(line.points, 0, line.points.Length); }
 }
