@@ -92,11 +92,7 @@ namespace UnityEngine
 		public static string TextField(Rect position, string text, GUIStyle style = null)
 		{
 			string controlName = nextName;
-			if (controlName != string.Empty && Host.click == controlName)
-			{
-				focused = controlName;
-				Host.click = null;
-			}
+			if (controlName != string.Empty && Clicked(controlName, string.Empty, null)) focused = controlName;
 			if (controlName != string.Empty && focused == controlName && Host.typed != null)
 			{
 				text = Host.typed;
