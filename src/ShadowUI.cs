@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ShadowUI : UnityEngine.MonoBehaviour
+public class ShadowUI : MonoBehaviour
 {
 	private Dictionary<string, ToyData> oToys = new Dictionary<string, ToyData>();
     
@@ -59,8 +59,8 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 	
 	private void Awake()
     {
-		gameManager = this.netcode.gameObject.GetComponent(typeof(GameManager)) as GameManager;
-		conGUI = this.netcode.gameObject.GetComponent(typeof(ConnectionGUI)) as ConnectionGUI;
+		gameManager = netcode.GetComponent<GameManager>();
+		conGUI = netcode.GetComponent<ConnectionGUI>();
     }
 	
 	private void Start()
@@ -82,12 +82,12 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 		// their name will throw.
 		foreach(Transform toy in Toys.transform)
         {
-			SetToyColor setToyColor = toy.gameObject.GetComponent(typeof(SetToyColor)) as SetToyColor;
+			SetToyColor setToyColor = toy.GetComponent<SetToyColor>();
 			if (setToyColor == null)
                 continue;
 			
-			ToyControl toyControl = toy.gameObject.GetComponent(typeof(ToyControl)) as ToyControl;
-			oToys.Add(toy.name, new ShadowUI.ToyData(toyControl.GetOrigPos(), toyControl.GetOrigRot(), setToyColor.mainColor));
+			ToyControl toyControl = toy.GetComponent<ToyControl>();
+			oToys.Add(toy.name, new ToyData(toyControl.GetOrigPos(), toyControl.GetOrigRot(), setToyColor.mainColor));
 			
 			// Visibility is read before SetVisible(true) below. Only toys that were already
 			// visible become free toys for guests.
@@ -105,7 +105,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 	{
 		foreach(Transform toy in freeToys)
         {
-			ToyControl toyControl = toy.gameObject.GetComponent(typeof(ToyControl)) as ToyControl;
+			ToyControl toyControl = toy.GetComponent<ToyControl>();
 			if (!conGUI.Facilitator && toyControl.Visible)
 			{
 				Debug.Log("FreeWilly: toy="+toy.name); 
@@ -544,7 +544,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
  
 		// The list entries are packed in slot order. slotArray maps each list position back to its
 		// PlayerPrefs slot number.
-		for (int i = 0; i < 540; i++)
+		for (int i = 0; i < infoArray.Length; i++)
 		{
 			if (PlayerPrefs.HasKey("ScInfo_" + i))
 			{
@@ -722,8 +722,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 		{
 			// Working on a string and removing one toy piece from it on each pass
 			string toyImport = importString.Substring(0, importString.IndexOf("|"));
-			Transform importedToy;
-			importedToy = ImportToy(toyImport);
+			Transform importedToy = ImportToy(toyImport);
 			
 			// Reset orig otherwise the position would be out of scene
 			ToyData aToy = oToys[importedToy.name];
@@ -820,7 +819,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 		}
 
 		var myToy = gameManager.FindToy(name);
-		Transform toy = (Transform) myToy.transform;
+		Transform toy = myToy.transform;
 		toy.position = new Vector3(posX, posY, posZ);
 		toy.eulerAngles = new Vector3(rotX, rotY, rotZ);
 		toy.name = name;
@@ -848,7 +847,7 @@ public class ShadowUI : UnityEngine.MonoBehaviour
 		toy.gameObject.GetComponent<ToyName>().SetText(labelString); // Assign possible exported label
 		
 		// Send toy and dest node to add a line
-		toy.gameObject.SendMessage("PrepareLine", (object)sDest);
+		toy.gameObject.SendMessage("PrepareLine", sDest);
 		
 		return toy;
 	}
