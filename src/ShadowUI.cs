@@ -204,7 +204,7 @@ public class ShadowUI : MonoBehaviour
 		if (bFacilitatorMode && !conGUI.AuthPassed)		// No password yet... don't show yourself
 			return;
 
-		var myStyle = new GUIStyle(sfsSkin.button) { fontSize = 16 }; // Style for standard buttons
+		var buttonStyle = new GUIStyle(sfsSkin.button) { fontSize = 16 }; // Style for standard buttons
 		if (bFacilitatorMode && bGUIOn)  // We are showing the options of the facilitator user interface
 		{
 			bool bRoomClosed = this.conGUI.ClosedRoom;
@@ -212,18 +212,18 @@ public class ShadowUI : MonoBehaviour
 			bool bSynchCamera = this.gameManager.SynchCamera;
 			bool bSynchZones = this.gameManager.SynchZones;
 
-			var myStyle1 = new GUIStyle(GUI.skin.window) {fontSize = 16}; // Style for the main window title 'Opciones' and background
-			var myStyle2 = new GUIStyle(sfsSkin.toggle) {fontSize = 16}; // Style for all toggles
+			var windowStyle = new GUIStyle(GUI.skin.window) {fontSize = 16}; // Style for the main window title 'Opciones' and background
+			var toggleStyle = new GUIStyle(sfsSkin.toggle) {fontSize = 16}; // Style for all toggles
 
-			GUILayout.BeginArea(new Rect(2, 218, 230, 300), I18n.i18n.tr("Opciones"), myStyle1);
+			GUILayout.BeginArea(new Rect(2, 218, 230, 300), I18n.i18n.tr("Opciones"), windowStyle);
 				GUILayout.Space(10);		
                 if (!conGUI.GuestMode) // Facilitators only, not in sandbox mode
                 {
                     // The previous value is kept so SetClosedRoom runs only on the frame the
                     // toggle flips.
                     bool bsRoomClosed = bRoomClosed;
-                    bRoomClosed = GUILayout.Toggle(bRoomClosed, I18n.i18n.tr("Cerrar puerta de la sala"), myStyle2);
-                    bSynchLabels = GUILayout.Toggle(bSynchLabels, I18n.i18n.tr("Mostrar etiquetas"), myStyle2);
+                    bRoomClosed = GUILayout.Toggle(bRoomClosed, I18n.i18n.tr("Cerrar puerta de la sala"), toggleStyle);
+                    bSynchLabels = GUILayout.Toggle(bSynchLabels, I18n.i18n.tr("Mostrar etiquetas"), toggleStyle);
                     // The setters are called only when a toggle changes. Calling them on every
                     // OnGUI pass would repeat them several times per frame.
                     if (bSynchLabels != this.gameManager.SynchLabels)
@@ -232,14 +232,14 @@ public class ShadowUI : MonoBehaviour
                         this.conGUI.SetClosedRoom(bRoomClosed);
                 }
 
-				bSynchCamera = GUILayout.Toggle(bSynchCamera, I18n.i18n.tr("Sincronizar cámara"), myStyle2);
+				bSynchCamera = GUILayout.Toggle(bSynchCamera, I18n.i18n.tr("Sincronizar cámara"), toggleStyle);
 				GUILayout.Space(5);		
 
 				if (bSynchCamera != this.gameManager.SynchCamera)
 					this.gameManager.SetSynchCamera(bSynchCamera);
 
 				// Etiquetar Muñeco
-				if (GUILayout.Button(I18n.i18n.tr("Etiquetar Muñeco"), myStyle))  
+				if (GUILayout.Button(I18n.i18n.tr("Etiquetar Muñeco"), buttonStyle))  
 				{
 					gameManager.AssignLabel();
 				}
@@ -247,7 +247,7 @@ public class ShadowUI : MonoBehaviour
 				GUILayout.Space(6);		
 
 				// Guardar Escena
-				if (GUILayout.Button(I18n.i18n.tr("Guardar Escena"), myStyle))
+				if (GUILayout.Button(I18n.i18n.tr("Guardar Escena"), buttonStyle))
 				{
 					SaveToys();
 				}
@@ -255,7 +255,7 @@ public class ShadowUI : MonoBehaviour
 				GUILayout.Space(4);
 
 				// Cargar Escena
-				if (GUILayout.Button(I18n.i18n.tr("Cargar Escena"), myStyle))
+				if (GUILayout.Button(I18n.i18n.tr("Cargar Escena"), buttonStyle))
 				{
 					LoadToys();
 					gameManager.ResetFirstPerson();
@@ -264,7 +264,7 @@ public class ShadowUI : MonoBehaviour
 				GUILayout.Space(6);
 
 				// Reiniciar viñeta
-				if (GUILayout.Button(I18n.i18n.tr("Reiniciar viñeta"), myStyle))
+				if (GUILayout.Button(I18n.i18n.tr("Reiniciar viñeta"), buttonStyle))
 				{
 					// The scene name is cleared so the label of a previously loaded scene
 					// disappears after the reset.
@@ -275,7 +275,7 @@ public class ShadowUI : MonoBehaviour
 				GUILayout.Space(4);
 				// Primera persona
 				GUILayout.BeginHorizontal();
-					if (GUILayout.Button(I18n.i18n.tr("Primera persona"), myStyle))
+					if (GUILayout.Button(I18n.i18n.tr("Primera persona"), buttonStyle))
 					{
 						gameManager.FirstPerson();
 					}
@@ -292,19 +292,19 @@ public class ShadowUI : MonoBehaviour
 				GUILayout.BeginHorizontal();
 					if (!gameManager.ShowZones)
 					{
-						if (GUILayout.Button(I18n.i18n.tr("Ver Zonas"), myStyle))
+						if (GUILayout.Button(I18n.i18n.tr("Ver Zonas"), buttonStyle))
 						{
 							bShowZonesWindow = true;
 						}
 					}
 					else
 					{
-						if (GUILayout.Button(I18n.i18n.tr("Ocultar Zonas"), myStyle))
+						if (GUILayout.Button(I18n.i18n.tr("Ocultar Zonas"), buttonStyle))
 						{
 							gameManager.HideZonesLayer();
 						}
 						bool bTemp = bSynchZones;
-						bSynchZones = GUILayout.Toggle(bSynchZones, I18n.i18n.tr("Mostrar"), myStyle2);
+						bSynchZones = GUILayout.Toggle(bSynchZones, I18n.i18n.tr("Mostrar"), toggleStyle);
 						if (bSynchZones != bTemp)
 							gameManager.SetSynchZones(bSynchZones);
 					}
@@ -332,13 +332,13 @@ public class ShadowUI : MonoBehaviour
 		// Show current scene name, if any
 		if (sceneName != string.Empty)
 		{
-			GUI.Label(new Rect(10, 20, 400, 30), I18n.i18n.tr("Escena") + ": " + sceneName, myStyle);
+			GUI.Label(new Rect(10, 20, 400, 30), I18n.i18n.tr("Escena") + ": " + sceneName, buttonStyle);
 		}
 
 		//Load scenes
 		if (showSaved)
 		{
-			window = GUI.Window(4, window, LoadScenesWindow, I18n.i18n.tr("Carga una escena"), myStyle);
+			window = GUI.Window(4, window, LoadScenesWindow, I18n.i18n.tr("Carga una escena"), buttonStyle);
 		}
 		
 		if (bAskDescription)
@@ -382,20 +382,20 @@ public class ShadowUI : MonoBehaviour
 	{
 		int windowPosX = 312;
 		int windowPosY = 209;
-		var myStyle = new GUIStyle(sfsSkin.label) { fontSize = 18 };
-		var myStyle1 = new GUIStyle(sfsSkin.button) { fontSize = 18 };
-		var myStyle2 = new GUIStyle(GUI.skin.textField) { fontSize = 18 };
-		var myStyle3 = new GUIStyle(sfsSkin.toggle) { fontSize = 16 };
-		var myStyle4 = new GUIStyle(GUI.skin.box) { fontSize = 18 };
-		myStyle4.normal.textColor = Color.yellow;
+		var labelStyle = new GUIStyle(sfsSkin.label) { fontSize = 18 };
+		var buttonStyle = new GUIStyle(sfsSkin.button) { fontSize = 18 };
+		var textFieldStyle = new GUIStyle(GUI.skin.textField) { fontSize = 18 };
+		var toggleStyle = new GUIStyle(sfsSkin.toggle) { fontSize = 16 };
+		var boxStyle = new GUIStyle(GUI.skin.box) { fontSize = 18 };
+		boxStyle.normal.textColor = Color.yellow;
 
 		// Enter Description
-		GUI.Box( new Rect(windowPosX, windowPosY, 400, 350), I18n.i18n.tr("Zonas"), myStyle4);
-		GUI.Label(new Rect(windowPosX + 10, windowPosY + 30, 350, 100), I18n.i18n.tr("Elije la Disposición y las etiquetas"), myStyle);
+		GUI.Box( new Rect(windowPosX, windowPosY, 400, 350), I18n.i18n.tr("Zonas"), boxStyle);
+		GUI.Label(new Rect(windowPosX + 10, windowPosY + 30, 350, 100), I18n.i18n.tr("Elije la Disposición y las etiquetas"), labelStyle);
 			// Toggle to switch between options
 			bool bTemp = bFrameLayout;
-			bFrameLayout = GUI.Toggle(new Rect(windowPosX + 20, windowPosY + 65, 250, 21), bFrameLayout, I18n.i18n.tr("Tres Franjas"), myStyle3);
-			bFrameLayout = (!GUI.Toggle(new Rect(windowPosX + 200, windowPosY + 65, 250, 21), !bFrameLayout, I18n.i18n.tr("Cuadrantes"), myStyle3));
+			bFrameLayout = GUI.Toggle(new Rect(windowPosX + 20, windowPosY + 65, 250, 21), bFrameLayout, I18n.i18n.tr("Tres Franjas"), toggleStyle);
+			bFrameLayout = (!GUI.Toggle(new Rect(windowPosX + 200, windowPosY + 65, 250, 21), !bFrameLayout, I18n.i18n.tr("Cuadrantes"), toggleStyle));
 			// A layout switch forces a refocus, so the first field of the newly shown layout gets
 			// focus and its defaults load.
 			bneedRefocus = (bneedRefocus || (bTemp != bFrameLayout));
@@ -417,17 +417,17 @@ public class ShadowUI : MonoBehaviour
 					}
 				}
 				
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 110, 100, 27), I18n.i18n.tr("Franja") + " 1: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 110, 100, 27), I18n.i18n.tr("Franja") + " 1: ", labelStyle);
 				GUI.SetNextControlName("inputFranja1");
-				sFranja1 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 110, 250, 27), sFranja1, myStyle2);
+				sFranja1 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 110, 250, 27), sFranja1, textFieldStyle);
 
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 150, 100, 27), I18n.i18n.tr("Franja") + " 2: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 150, 100, 27), I18n.i18n.tr("Franja") + " 2: ", labelStyle);
 				GUI.SetNextControlName("inputFranja2");
-				sFranja2 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 150, 250, 27), sFranja2, myStyle2);
+				sFranja2 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 150, 250, 27), sFranja2, textFieldStyle);
 
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 190, 100, 27), I18n.i18n.tr("Franja") + " 3: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 190, 100, 27), I18n.i18n.tr("Franja") + " 3: ", labelStyle);
 				GUI.SetNextControlName("inputFranja3");
-				sFranja3 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 190, 250, 27), sFranja3, myStyle2);
+				sFranja3 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 190, 250, 27), sFranja3, textFieldStyle);
 			}
 			else // show the cuadrants entries
 			{
@@ -445,25 +445,25 @@ public class ShadowUI : MonoBehaviour
 					}
 				}
 
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 110, 100, 27), I18n.i18n.tr("Zona") + " 1: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 110, 100, 27), I18n.i18n.tr("Zona") + " 1: ", labelStyle);
 				GUI.SetNextControlName("inputZona1");
-				sCuadrante1 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 110, 250, 27), sCuadrante1, myStyle2);
+				sCuadrante1 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 110, 250, 27), sCuadrante1, textFieldStyle);
 
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 150, 100, 27), I18n.i18n.tr("Zona") + " 2: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 150, 100, 27), I18n.i18n.tr("Zona") + " 2: ", labelStyle);
 				GUI.SetNextControlName("inputZona2");
-				sCuadrante2 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 150, 250, 27), sCuadrante2, myStyle2);
+				sCuadrante2 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 150, 250, 27), sCuadrante2, textFieldStyle);
 				
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 190, 100, 27), I18n.i18n.tr("Zona") + " 3: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 190, 100, 27), I18n.i18n.tr("Zona") + " 3: ", labelStyle);
 				GUI.SetNextControlName("inputZona3");
-				sCuadrante3 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 190, 250, 27), sCuadrante3, myStyle2);
+				sCuadrante3 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 190, 250, 27), sCuadrante3, textFieldStyle);
 
-				GUI.Label(new Rect(windowPosX + 10, windowPosY + 230, 100, 27), I18n.i18n.tr("Zona") + " 4: ", myStyle);
+				GUI.Label(new Rect(windowPosX + 10, windowPosY + 230, 100, 27), I18n.i18n.tr("Zona") + " 4: ", labelStyle);
 				GUI.SetNextControlName("inputZona4");
-				sCuadrante4 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 230, 250, 27), sCuadrante4, myStyle2);
+				sCuadrante4 = GUI.TextField(new Rect(windowPosX+100, windowPosY + 230, 250, 27), sCuadrante4, textFieldStyle);
 			}
 
 			// Show the buttons for confirmation
-			if (GUI.Button(new Rect(windowPosX + 90, windowPosY + 280, 100, 30), I18n.i18n.tr("Activar"), myStyle1))
+			if (GUI.Button(new Rect(windowPosX + 90, windowPosY + 280, 100, 30), I18n.i18n.tr("Activar"), buttonStyle))
 			{	// Note that the customized labels are also sent in static way here, has been tested to be reliable,
 				// also good for students coming in latter
 				bShowZonesWindow = false;
@@ -486,7 +486,7 @@ public class ShadowUI : MonoBehaviour
 				}
 			}
 		
-			if (GUI.Button(new Rect(windowPosX + 210, windowPosY + 280, 100, 30), I18n.i18n.tr("Cancelar"), myStyle1))
+			if (GUI.Button(new Rect(windowPosX + 210, windowPosY + 280, 100, 30), I18n.i18n.tr("Cancelar"), buttonStyle))
 			{
 				bShowZonesWindow = false;
 			}
@@ -616,20 +616,20 @@ public class ShadowUI : MonoBehaviour
 		int windowPosX = 377;
 		int windowPosY = 326;
 		
-		var myStyle = new GUIStyle(sfsSkin.label) { fontSize = 18 };
-		var myStyle1 = new GUIStyle(sfsSkin.button) { fontSize = 18 };
-		var myStyle2 = new GUIStyle(GUI.skin.textField) { fontSize = 18 };
-		var myStyle4 = new GUIStyle(GUI.skin.box) { fontSize = 18 };
-		myStyle4.normal.textColor = Color.yellow;
+		var labelStyle = new GUIStyle(sfsSkin.label) { fontSize = 18 };
+		var buttonStyle = new GUIStyle(sfsSkin.button) { fontSize = 18 };
+		var textFieldStyle = new GUIStyle(GUI.skin.textField) { fontSize = 18 };
+		var boxStyle = new GUIStyle(GUI.skin.box) { fontSize = 18 };
+		boxStyle.normal.textColor = Color.yellow;
 
 
 		// Enter Description
-		GUI.Box( new Rect(windowPosX, windowPosY, 270, 195), I18n.i18n.tr("Guardar Escena"), myStyle4);
-		GUI.Label(new Rect(windowPosX + 10, windowPosY + 30, 250, 100), I18n.i18n.tr("Da un nombre a esta Escena"), myStyle);
+		GUI.Box( new Rect(windowPosX, windowPosY, 270, 195), I18n.i18n.tr("Guardar Escena"), boxStyle);
+		GUI.Label(new Rect(windowPosX + 10, windowPosY + 30, 250, 100), I18n.i18n.tr("Da un nombre a esta Escena"), labelStyle);
 		
 		// Text input
 		GUI.SetNextControlName("inputLabel2");
-		sDescription = GUI.TextField(new Rect(windowPosX+50, windowPosY + 60, 167, 27), sDescription, myStyle2);
+		sDescription = GUI.TextField(new Rect(windowPosX+50, windowPosY + 60, 167, 27), sDescription, textFieldStyle);
 		if (bneedRefocus)
 		{
 			GUI.FocusControl("inputLabel2");
@@ -644,13 +644,13 @@ public class ShadowUI : MonoBehaviour
 		}
 		
 		// Show the button for confirmation
-		if (GUI.Button(new Rect(windowPosX + 30, windowPosY + 130, 100, 30), I18n.i18n.tr("Guardar"), myStyle1))
+		if (GUI.Button(new Rect(windowPosX + 30, windowPosY + 130, 100, 30), I18n.i18n.tr("Guardar"), buttonStyle))
 		{
 			bAskDescription = false;
 			DoSaveToys(sDescription);
 		}
 		
-		if (GUI.Button(new Rect(windowPosX + 150, windowPosY + 130, 100, 30), I18n.i18n.tr("Cancelar"), myStyle1))
+		if (GUI.Button(new Rect(windowPosX + 150, windowPosY + 130, 100, 30), I18n.i18n.tr("Cancelar"), buttonStyle))
 		{
 			bAskDescription = false;
 		}
@@ -856,11 +856,11 @@ public class ShadowUI : MonoBehaviour
 	 * This function just fixes the float precision prior to storing it
 	 * It truncates floats to 3 decimals
 	*/
-	private float CutOffPrecision(float myStr) 
+	private float CutOffPrecision(float value) 
 	{
 		// The value is floored, not rounded, so negative values move away from zero: 1.23456
 		// becomes 1.234 and -1.23456 becomes -1.235.
-		return (Mathf.Floor(myStr * 1000.0f) / 1000.0f);
+		return (Mathf.Floor(value * 1000.0f) / 1000.0f);
 	}
 
 	/*
