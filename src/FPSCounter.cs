@@ -25,7 +25,7 @@ public class FPSCounter : MonoBehaviour {
 		++frames;
 		
 		if (timeleft <= 0.0) {
-			GetComponent<Text>().text = string.Empty+(accum/frames).ToString("f0");
+			GetComponent<Text>().text = (accum/frames).ToString("f0");
 			timeleft = updateInterval;
 			accum = 0.0f;
 			frames = 0;

@@ -23,7 +23,7 @@ public class GameManager : MonoBehaviour {
 	public GameObject timer; // Timer game Object
 	public GameObject PhotoButton;
 
-	public Sfs2X.Logging.LogLevel logLevel = LogLevel.DEBUG;
+	public LogLevel logLevel = LogLevel.DEBUG;
 	private SmartFox smartFox;
 	private ConnectionGUI connectionGUI;
 	private UsersGUI usersGUI;
@@ -65,9 +65,7 @@ public class GameManager : MonoBehaviour {
 		connectionGUI = gameObject.GetComponent<ConnectionGUI>();
 		usersGUI = gameObject.GetComponent<UsersGUI>();
 		Application.runInBackground = true;
-		bool facilitator = false;
-		facilitator = connectionGUI.Facilitator;
-		PhotoButton.SetActive(facilitator);
+		PhotoButton.SetActive(connectionGUI.Facilitator);
 		session = UnityEngine.Random.Range(1000, 9999);
 		Screen.fullScreen = false;
 	}
@@ -560,8 +558,7 @@ public class GameManager : MonoBehaviour {
 					}
 					break;
 				case "FPVToy":
-					string prm = message.GetUtfString("param");
-					DoFPV(prm);
+					DoFPV(message.GetUtfString("param"));
 					break;
 				case "ResetFPV":
 					DoResetFirstPerson();

@@ -204,11 +204,11 @@ public class LinePointer : MonoBehaviour
 	Transform GetHead(Transform obj)
 	{
 		// Only direct children are searched; returns null when none is named "CentroGravedad".
-		foreach(Transform head2 in obj)
+		foreach(Transform child in obj)
 		{
-			if (head2.name == "CentroGravedad")
+			if (child.name == "CentroGravedad")
 			{
-				return head2;
+				return child;
 			}
 		}
 		Debug.Log("GetHead: Point was not found");
